@@ -12,8 +12,8 @@ namespace Solranor.Matrix.Android
     {
         public const int GameID = 12;
         public const string GameSecret = "YOUR_GAME_SECRET_KEY";
-        public const string StartUrl = "http://cardgame.example?platform=android";
-        public const string ApiUrl = "https://api.cardgame.example";
+        public static readonly string StartUrl = System.Environment.GetEnvironmentVariable("START_URL") ?? "http://cardgame.example?platform=android";
+        public static readonly string ApiUrl = System.Environment.GetEnvironmentVariable("API_URL") ?? "https://api.cardgame.example";
         public const string JSBridgeClass = "Platform";
     }
 }

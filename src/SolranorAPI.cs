@@ -11,7 +11,7 @@ namespace Solranor.Matrix.Android
     {
 
 		#region Fields
-		private const string BaseUrl = "https://api.cardgame.example";
+		private static readonly string BaseUrl = Config.ApiUrl;
 		#endregion
 
         /// <summary>
