@@ -137,6 +137,7 @@ namespace Solranor.Matrix.Android
         public override bool OnConsoleMessage(ConsoleMessage consoleMessage)
         {
             string s = String.Format ("{0}: {1}", consoleMessage.InvokeMessageLevel().Name(), consoleMessage.Message());
+            Debug.WriteLine(s);
             return base.OnConsoleMessage(consoleMessage);
         }
     }
