@@ -56,7 +56,7 @@ namespace Android.Content
 	{
 		// The app's resource ids, found by name in its Resource class, and its files, copied beside it.
 		internal string ResourceName(string kind, int id) => GetType().Assembly.GetTypes().First(t => t.FullName.EndsWith(".Resource+" + kind)).GetFields().First(f => (int)f.GetValue(null) == id).Name;
-		internal static string ResourcePath(params string[] parts) => System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", System.IO.Path.Combine(parts));
+		internal static string ResourcePath(params string[] parts) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", Path.Combine(parts));
 
 		public void StartActivity(Intent intent)
 		{
