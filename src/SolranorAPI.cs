@@ -29,13 +29,15 @@ namespace Solranor.Matrix.Android
 
             var url = BaseUrl + action;
             
-			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : x.Value.ToString())));
+			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : Uri.EscapeDataString(x.Value.ToString()))));
 
             if (!string.IsNullOrEmpty(request_parameters)) url += '?' + request_parameters;
 
-			var client = new WebClient();
-			var result = await client.DownloadStringTaskAsync(url);
-            return result;
+			using (var client = new WebClient())
+			{
+				var result = await client.DownloadStringTaskAsync(url);
+				return result;
+			}
         }
 
 		public static string POST(string action, params KeyValuePair<string, object>[] parameters)
@@ -47,14 +49,16 @@ namespace Solranor.Matrix.Android
 			
 			var url = BaseUrl + action;
 			
-			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : x.Value.ToString())));
+			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : Uri.EscapeDataString(x.Value.ToString()))));
 
-            var client = new WebClient();
-			client.Headers[HttpRequestHeader.ContentType] = "application/json";
-			client.Encoding = Encoding.UTF8;
-			client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-            string result = client.UploadString(url, request_parameters);
-			return result; 
+            using (var client = new WebClient())
+			{
+				client.Headers[HttpRequestHeader.ContentType] = "application/json";
+				client.Encoding = Encoding.UTF8;
+				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				string result = client.UploadString(url, request_parameters);
+				return result;
+			}
 		}
 
 		public static async Task<string> POSTAsync(string action, params KeyValuePair<string, object>[] parameters)
@@ -66,14 +70,16 @@ namespace Solranor.Matrix.Android
 			
 			var url = BaseUrl + action;
 			
-			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : x.Value.ToString())));
+			string request_parameters = parameters == null ? string.Empty : string.Join("&", parameters.Select(x => x.Key + "=" + (x.Value == null ? string.Empty : Uri.EscapeDataString(x.Value.ToString()))));
 
-            var client = new WebClient();
-			client.Headers[HttpRequestHeader.ContentType] = "application/json";
-			client.Encoding = Encoding.UTF8;
-			client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-			string result = await client.UploadStringTaskAsync(url, request_parameters);
-			return result; 
+            using (var client = new WebClient())
+			{
+				client.Headers[HttpRequestHeader.ContentType] = "application/json";
+				client.Encoding = Encoding.UTF8;
+				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
+				string result = await client.UploadStringTaskAsync(url, request_parameters);
+				return result;
+			}
 		}
 	}
 }

@@ -159,8 +159,8 @@ public class AppTests
 	[Fact]
 	public async Task ApiClientSendsTheParametersAndReturnsTheJson()
 	{
-		var parameters = new[] { Pair("DeviceId", "d1"), Pair("GameSecretKey", Config.GameSecret), Pair("SID", "s1") };
-		var expected = "{\"IsSuccess\": true, \"SID\": \"s1\"}";
+		var parameters = new[] { Pair("DeviceId", "d1"), Pair("GameSecretKey", Config.GameSecret), Pair("SID", "s 1+2&3=4") };
+		var expected = "{\"IsSuccess\": true, \"SID\": \"s 1+2&3=4\"}";
 		Assert.Equal(expected, await SolranorAPI.GET("User/RegisterDevice", parameters));
 		Assert.Equal(expected, SolranorAPI.POST("User/RegisterDevice", parameters));
 		Assert.Equal(expected, await SolranorAPI.POSTAsync("User/RegisterDevice", parameters));
