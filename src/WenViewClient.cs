@@ -233,9 +233,11 @@ namespace Solranor.Matrix.Android
         [JavascriptInterface]
         public void ShowLoading(string title)
         {
-            HideLoading();
-            this.dialog.SetMessage(title);
-            this.dialog.Show();
+            this.activity.RunOnUiThread(() => {
+                HideLoading();
+                this.dialog.SetMessage(title);
+                this.dialog.Show();
+            });
         }
 
         [Export]
