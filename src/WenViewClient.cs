@@ -190,6 +190,7 @@ namespace Solranor.Matrix.Android
             
             var player = MediaPlayer.Create(activity, soundResourceId.Value);
             player.SetVolume(1.0f, 1.0f);
+            player.Completion += (sender, e) => player.Release();
             player.Start();
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -121,9 +122,10 @@ public class AppTests
 	[Fact]
 	public void PlayAudioPlaysTheNamedSound()
 	{
-		foreach (var name in new[] { "carddown", "carddown2", "PlayerLoginNotification", "PlayerNotification", "special_card_down", "unknown" })
+		var names = new[] { "carddown", "carddown2", "PlayerLoginNotification", "PlayerNotification", "special_card_down" };
+		foreach (var name in names.Append("unknown"))
 			platform.PlayAudio(name, "mp3");
-		Assert.Equal("sound: carddown\nsound: carddown2\nsound: PlayerLoginNotification\nsound: PlayerNotification\nsound: special_card_down\n", Clear());
+		Assert.Equal(string.Concat(names.Select(name => $"sound: {name}\nsound: released {name}\n")), Clear());
 	}
 
 	[Fact]

@@ -158,8 +158,11 @@ namespace Android.Media
 			var name = context.ResourceName("Raw", resid);
 			return Directory.GetFiles(Context.ResourcePath("raw"), name + ".*").Any() ? new MediaPlayer { name = name } : null;
 		}
+		public event EventHandler Completion;
 		public void SetVolume(float left, float right) { }
-		public void Start() => Console.WriteLine("sound: " + name);
+		// The sounds are silent placeholders: each ends as soon as it starts.
+		public void Start() { Console.WriteLine("sound: " + name); Completion?.Invoke(this, EventArgs.Empty); }
+		public void Release() => Console.WriteLine("sound: released " + name);
 	}
 }
 
