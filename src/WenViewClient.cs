@@ -266,43 +266,50 @@ namespace Solranor.Matrix.Android
         [JavascriptInterface]
         public async void DeviceRegistration()
         {
-            var deviceId = !string.IsNullOrEmpty(Build.Serial) ? Build.Serial : Build.Id;
-            
-            var settings = PreferenceManager.GetDefaultSharedPreferences(activity);
-
-            var arguments = new Dictionary<string, object>();
-            arguments.Add("GameID", Config.GameID);
-            arguments.Add("SID", settings.GetString("token", string.Empty));
-            arguments.Add("GameSecretKey", Config.GameSecret);
-            arguments.Add("DeviceId", deviceId);
-            arguments.Add("DeviceModel", Build.Product);
-            arguments.Add("DeviceName", Build.Model);
-            arguments.Add("OSName", Build.VERSION.Sdk);
-            arguments.Add("OSVersion", Build.VERSION.Release);
-
-            var result = await SolranorAPI.POSTAsync("/User/RegisterDevice", arguments.ToArray());
-            if (string.IsNullOrEmpty(result))
-                throw new Exception("Device Registration failed. Please try again");
-            
-            var rj = JsonValue.Parse(result);
-            var isSuccess = false;
-
-            if (rj.ContainsKey("Error"))
-                throw new Exception((string)rj["Error"]);
-
-            if (rj.ContainsKey("IsSuccess"))
-                isSuccess = (bool)rj["IsSuccess"];
-
-            var token = string.Empty;
-            if (isSuccess)
+            try
             {
-                token = (string)rj["SID"];
-                SaveToken(token);
-            }
+                var deviceId = !string.IsNullOrEmpty(Build.Serial) ? Build.Serial : Build.Id;
+            
+                var settings = PreferenceManager.GetDefaultSharedPreferences(activity);
 
-            var js = string.Format("{0}.DeviceRegistrationResult({1}, \"{2}\")",
-                                   Config.JSBridgeClass, isSuccess ? "true" : "false", token);
-            this.activity.RunOnUiThread(() => this.webView.EvaluateJavascript(js, null));
+                var arguments = new Dictionary<string, object>();
+                arguments.Add("GameID", Config.GameID);
+                arguments.Add("SID", settings.GetString("token", string.Empty));
+                arguments.Add("GameSecretKey", Config.GameSecret);
+                arguments.Add("DeviceId", deviceId);
+                arguments.Add("DeviceModel", Build.Product);
+                arguments.Add("DeviceName", Build.Model);
+                arguments.Add("OSName", Build.VERSION.Sdk);
+                arguments.Add("OSVersion", Build.VERSION.Release);
+
+                var result = await SolranorAPI.POSTAsync("/User/RegisterDevice", arguments.ToArray());
+                if (string.IsNullOrEmpty(result))
+                    throw new Exception("Device Registration failed. Please try again");
+            
+                var rj = JsonValue.Parse(result);
+                var isSuccess = false;
+
+                if (rj.ContainsKey("Error"))
+                    throw new Exception((string)rj["Error"]);
+
+                if (rj.ContainsKey("IsSuccess"))
+                    isSuccess = (bool)rj["IsSuccess"];
+
+                var token = string.Empty;
+                if (isSuccess)
+                {
+                    token = (string)rj["SID"];
+                    SaveToken(token);
+                }
+
+                var js = string.Format("{0}.DeviceRegistrationResult({1}, \"{2}\")",
+                                       Config.JSBridgeClass, isSuccess ? "true" : "false", token);
+                this.activity.RunOnUiThread(() => this.webView.EvaluateJavascript(js, null));
+            }
+            catch (Exception)
+            {
+                this.activity.RunOnUiThread(() => this.webView.EvaluateJavascript(Config.JSBridgeClass + ".DeviceRegistrationResult(false, \"\")", null));
+            }
         }
     }
 }

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Android.App;
+using Android.OS;
 using Android.Preferences;
 using Android.Views;
 using Android.Webkit;
@@ -156,6 +157,10 @@ public class AppTests
 		Assert.NotEmpty(sid);
 		Assert.Equal($"js: Platform.DeviceRegistrationResult(true, \"{sid}\")\n", issued);
 		Assert.Equal(issued, Register());
+		Build.Serial = Build.Id = "";
+		Assert.Equal("js: Platform.DeviceRegistrationResult(false, \"\")\n", Register());
+		Build.Serial = "STANDIN0001";
+		Build.Id = "STANDIN";
 	}
 
 	[Fact]
