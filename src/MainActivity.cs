@@ -136,8 +136,7 @@ namespace Solranor.Matrix.Android
     {
         public override bool OnConsoleMessage(ConsoleMessage consoleMessage)
         {
-            string s = String.Format ("{0}: {1}", consoleMessage.InvokeMessageLevel().Name(), consoleMessage.Message());
-            Debug.WriteLine(s);
+            Debug.WriteLine(String.Format ("{0}: {1}", consoleMessage.InvokeMessageLevel().Name(), consoleMessage.Message()));
             return base.OnConsoleMessage(consoleMessage);
         }
     }

@@ -35,8 +35,7 @@ namespace Solranor.Matrix.Android
 
 			using (var client = new WebClient())
 			{
-				var result = await client.DownloadStringTaskAsync(url);
-				return result;
+				return await client.DownloadStringTaskAsync(url);
 			}
         }
 
@@ -56,8 +55,7 @@ namespace Solranor.Matrix.Android
 				client.Headers[HttpRequestHeader.ContentType] = "application/json";
 				client.Encoding = Encoding.UTF8;
 				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-				string result = client.UploadString(url, request_parameters);
-				return result;
+				return client.UploadString(url, request_parameters);
 			}
 		}
 
@@ -77,8 +75,7 @@ namespace Solranor.Matrix.Android
 				client.Headers[HttpRequestHeader.ContentType] = "application/json";
 				client.Encoding = Encoding.UTF8;
 				client.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-				string result = await client.UploadStringTaskAsync(url, request_parameters);
-				return result;
+				return await client.UploadStringTaskAsync(url, request_parameters);
 			}
 		}
 	}
